@@ -102,7 +102,7 @@ namespace UnityEngine
 
         public static float Range(float min, float max) => min + (max - min) * value;
 
-        public static int Range(int min, int max) => max > min ? random.Next(min, max) : min;
+        public static int Range(int min, int max) => random.Next(min, max);
 
         public static float value => (float)random.NextDouble();
 

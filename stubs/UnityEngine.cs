@@ -78,6 +78,7 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool destroyed;
 
+        /// <summary>RectTransform among the component types makes a UI object, whose transform is a RectTransform.</summary>
         public GameObject(string name = "GameObject", params Type[] components)
         {
             this.name = name;
