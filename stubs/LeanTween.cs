@@ -46,8 +46,11 @@ public static class LeanTween
         foreach (LTDescr tween in tweens.ToArray())
         {
             if (tween.target.destroyed)
+            {
                 tweens.Remove(tween);
-            if (tween.paused || tween.target.destroyed)
+                continue;
+            }
+            if (tween.paused)
                 continue;
             tween.elapsed += Time.deltaTime;
             float progress = tween.elapsed / tween.time;
