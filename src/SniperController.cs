@@ -41,6 +41,7 @@ public class SniperController : MonoBehaviour
 
     private RectTransform crossRect;
     private float lastFireTime;
+    private bool isReloading;
 
     #region Public Events
 
@@ -165,8 +166,9 @@ else
         audioSource.PlayOneShot(shot);
         UpdateBulletsUI();
         ShakeScope();
-        // Empty magazine starts reloading; CanShoot blocks firing until bullets are refilled.
-        if (bullets <= 0)
+        // Empty magazine starts reloading unless a reload already runs; CanShoot blocks firing until
+        // bullets are refilled.
+        if (bullets <= 0 && !isReloading)
         {
             StartCoroutine(Reloading());
         }
@@ -174,6 +176,7 @@ else
 
     private IEnumerator Reloading()
     {
+        isReloading = true;
         audioSource.PlayOneShot(load);
         float actualTime = 0;
         while (actualTime < timeToReload)
@@ -185,6 +188,7 @@ else
         }
         sniperCross.color = Color.white;
         bullets = maxBullets;
+        isReloading = false;
         reloadingBarImage.fillAmount = 0;
         UpdateBulletsUI();
     }

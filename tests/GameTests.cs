@@ -192,7 +192,13 @@ public class GameTests
         Assert.InRange(scene.reloadBar.fillAmount, 0.05f, 0.95f);
         Assert.All(BulletColors, c => Assert.Equal(Color.gray.ToString(), c));
 
+        // The round that the bullets upgrade adds mid-reload is fired without starting a second reload.
+        scene.Run("key A");
+        scene.Run("key A");
+        scene.Run("buy Bullets");
+        scene.Run("click");
         scene.Run("wait 4.5");
+        Assert.Equal(1, output.ToString().Split("[sound] load").Length - 1);
         Assert.Equal(Color.white.ToString(), scene.cross.color.ToString());
         Assert.Equal(0f, scene.reloadBar.fillAmount);
         Assert.All(BulletColors, c => Assert.Equal(Color.white.ToString(), c));
