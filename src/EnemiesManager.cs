@@ -95,7 +95,7 @@ public class EnemiesManager : MonoBehaviour
         for (int i = 0; i < maxEnemiesOnMap; i++)
         {
             Vector2 spawnPos = GetValidSpawnPosition();
-            GameObject enemy = Instantiate(enemyPrefab[0], spawnPos, Quaternion.identity, transform);
+            Instantiate(enemyPrefab[0], spawnPos, Quaternion.identity, transform);
         }
     }
 
@@ -111,7 +111,7 @@ public class EnemiesManager : MonoBehaviour
             int index = UnityEngine.Random.Range(0, enemyPrefab.Length);
             // Prefab is picked by game level, so enemyPrefab needs at least as many entries as
             // enemiesToKillToNextLevel has levels.
-            GameObject enemy = Instantiate(enemyPrefab[currentLevel], spawnPos, Quaternion.identity, transform);
+            Instantiate(enemyPrefab[currentLevel], spawnPos, Quaternion.identity, transform);
         }
     }
     
