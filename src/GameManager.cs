@@ -56,7 +56,7 @@ public class GameManager : MonoBehaviour
         money -= amount;
     }
     
-    private void EnemyDead(int n)
+    private void EnemyDead(int moneyValue)
     {
         actualEnemyKilled++;
         // The kill counter is not reset on level up, so thresholds are cumulative except after
