@@ -35,7 +35,7 @@ public class Upgrade : MonoBehaviour
 
     private void ShowCost()
     {
-        moneyText.text = $"$ {(cost[lv])}";
+        moneyText.text = $"$ {cost[lv]}";
     }
 
     public void UpgradeMoreMoney()
