@@ -27,7 +27,7 @@ namespace UnityEngine
 
         internal bool Overlaps(Collider2D other)
         {
-            Vector2 distance = (Vector2)transform.position - (Vector2)other.transform.position, reach = HalfSize + other.HalfSize;
+            Vector2 distance = transform.position - other.transform.position, reach = HalfSize + other.HalfSize;
             return Mathf.Abs(distance.x) < reach.x && Mathf.Abs(distance.y) < reach.y;
         }
     }

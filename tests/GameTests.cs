@@ -85,7 +85,7 @@ public class GameTests
 
         enemies[0].transform.position = new Vector3(12f, 0f);
         Vector2 straightBack = Step(enemies[0]);
-        Assert.Equal(-2.5f / 60f, straightBack.x, 4);
+        Assert.Equal(-2.5f * Host.step, straightBack.x, 4);
         Assert.Equal(0f, straightBack.y, 4);
 
         enemies[1].transform.position = new Vector3(8f, 0f);
@@ -211,7 +211,7 @@ public class GameTests
         foreach (int level in new[] { 1, 2, 0 })
         {
             foreach (Enemy enemy in Enemies.Take(3))
-                ((IDamageable)enemy).TakeDamage(5);
+                enemy.TakeDamage(5);
             scene.Run("wait 0.5");
 
             Assert.Equal(level, GameManager.instance.gameLevel);
@@ -279,7 +279,7 @@ public class GameTests
     public void FloatingTextDriftsFadesAndIsDestroyedAfterItsLifetime()
     {
         scene.Run("wait 0.1");
-        ((IDamageable)Enemies[0]).TakeDamage(1);
+        Enemies[0].TakeDamage(1);
         TextMeshProUGUI text = Texts.Single();
         Vector2 start = text.transform.position;
 
